@@ -25,4 +25,20 @@ internal static class Log
             _path = null;   // No logging possible; the app keeps running without it.
         }
     }
+
+    public static void Write(string message)
+    {
+        lock (Gate)
+        {
+            if (_path is null) return;
+            try
+            {
+                File.AppendAllText(_path, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} {message}{Environment.NewLine}");
+            }
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+            {
+                // Best effort: a log that cannot be written is skipped.
+            }
+        }
+    }
 }

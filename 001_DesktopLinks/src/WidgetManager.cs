@@ -109,7 +109,7 @@ internal sealed class WidgetManager
         var node = new WidgetNode
         {
             Kind = kind,
-            Header = kind == WidgetKind.Links ? HeaderMode.Permanent : HeaderMode.Hover,
+            Header = kind == WidgetKind.Links ? HeaderMode.Full : HeaderMode.Minimal,
             Title = title ?? defaultTitle,
             Width = width ?? defaultWidth,
             Height = height ?? defaultHeight,
@@ -171,10 +171,10 @@ internal sealed class WidgetManager
                 return;
         }
 
-        // Only file items are removed from the shortcut store; the targets they point to are not
-        // touched. This runs after confirmation; the prompt is skipped when the widget has no
+        // Only shortcut copies are removed from the shortcut store; the targets they point to are
+        // not touched. This runs after confirmation; the prompt is skipped when the widget has no
         // items.
-        foreach (var item in widget.Model.Items.Where(i => i.Kind == LinkKind.File))
+        foreach (var item in widget.Model.Items.Where(i => i.Kind == LinkKind.ShortcutFile))
             _services.Shortcuts.Delete(item.Target!);
 
         // Tracked editors are closed together with the widget so no dialog stays bound to a

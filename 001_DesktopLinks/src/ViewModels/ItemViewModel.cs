@@ -35,7 +35,7 @@ public partial class ItemViewModel : ObservableObject, IRenamable
         Target = LinkFactory.ResolveTarget(model, services.DataDirectory);
 
         // Web links never load an icon; IconFailed makes the view show the fallback glyph instead.
-        if (model.Kind == LinkKind.Web)
+        if (model.Kind == LinkKind.Url)
         {
             IconFailed = true;
             return;
@@ -52,9 +52,9 @@ public partial class ItemViewModel : ObservableObject, IRenamable
 
     public LinkItem Model { get; }
     public string Target { get; }
-    public string FallbackGlyph => Model.Kind == LinkKind.Web ? "\uE774" : "\uE8A5";
-    public bool HasLocation => Model.Kind == LinkKind.File;
-    public string ToolTip => Model.Kind == LinkKind.Link ? "Verknüpfung" : Target;
+    public string FallbackGlyph => Model.Kind == LinkKind.Url ? "\uE774" : "\uE8A5";
+    public bool HasLocation => Model.Kind == LinkKind.Path;
+    public string ToolTip => Model.Kind == LinkKind.ShortcutFile ? "Verknüpfung" : Target;
     public bool HasBadge => Badge is not null;
 
     /// <summary>true für die Zuordnung im Ordner-Korb – Umbenennen bleibt dort aus.</summary>

@@ -11,7 +11,7 @@ using DesktopLinks.Info;
 namespace DesktopLinks.ViewModels;
 
 /// <summary>The weather widget: a symbol, the temperature, and up to five forecast days.</summary>
-public class WeatherViewModel : ObservableObject, IDisposable
+public partial class WeatherViewModel : ObservableObject, IDisposable
 {
     /// <summary>A report older than this is shown as stale.</summary>
     static readonly TimeSpan Stale = TimeSpan.FromHours(6);

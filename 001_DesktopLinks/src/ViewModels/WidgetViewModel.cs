@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using DesktopLinks.Content;
 using DesktopLinks.Core.Layout;
 using DesktopLinks.Core.Links;
 using DesktopLinks.Core.Model;
@@ -206,7 +205,7 @@ public partial class WidgetViewModel : ObservableObject, IRenamable
         if (IsFolder) return; // der Ordner zeigt den Inhalt, nicht ein gezogenes Objekt an
         // An entry dragged out of a folder is added here as a file link copy. The folder itself is
         // not changed.
-        if (source.IsFolder) { Insert(new LinkItem { Kind = LinkKind.File, Name = item.Name, Target = item.Target, Badge = item.Model.Badge }, index); return; }
+        if (source.IsFolder) { Insert(new LinkItem { Kind = LinkKind.Path, Name = item.Name, Target = item.Target, Badge = item.Model.Badge }, index); return; }
         if (ReferenceEquals(source, this))
         {
             var from = Items.IndexOf(item);
@@ -230,15 +229,15 @@ public partial class WidgetViewModel : ObservableObject, IRenamable
         _services.RequestSave();
     }
 
-    /// <summary>Entfernt eine Verknüpfung, bei einer App auch ihre Verknüpfungsdatei.</summary>
+    /// <summary>Entfernt eine Verknüpfung, bei einer Verknüpfungsdatei auch deren Kopie im Datenordner.</summary>
     public void Remove(ItemViewModel item)
     {
         // Folder entries mirror the folder and cannot be removed one by one.
         if (item.IsFolderEntry) return; // Ordnerinhalt wird nicht entfernt
         Model.Items.Remove(item.Model);
         Items.Remove(item);
-        // For an app, the shortcut file is deleted after the entry has left both lists.
-        if (item.Model.Kind == LinkKind.App) _services.Shortcuts.Delete(item.Model.Target);
+        // For a shortcut file, its copy is deleted after the entry has left both lists.
+        if (item.Model.Kind == LinkKind.ShortcutFile) _services.Shortcuts.Delete(item.Model.Target);
         _services.RequestSave();
     }
 
@@ -349,7 +348,7 @@ public partial class WidgetViewModel : ObservableObject, IRenamable
     }
 
     private ItemViewModel CreateFolderItem(FolderEntry entry)
-        => new(new LinkItem { Kind = LinkKind.File, Name = LinkFactory.DisplayName(entry.Path, entry.IsDirectory), Target = entry.Path, Badge = Model.FolderBadges?.GetValueOrDefault(Path.GetFileName(entry.Path)) }, _services, isFolderEntry: true);
+        => new(new LinkItem { Kind = LinkKind.Path, Name = LinkFactory.DisplayName(entry.Path, entry.IsDirectory), Target = entry.Path, Badge = Model.FolderBadges?.GetValueOrDefault(Path.GetFileName(entry.Path)) }, _services, isFolderEntry: true);
 
     private void StartWatching(string folder)
     {

@@ -207,8 +207,6 @@ internal partial class WidgetWindow : Window
     /// other widgets can be smaller but still need room for their controls.</summary>
     private static Size MinContentSize(WidgetKind kind) => kind switch
     {
-        WidgetKind.Gallery => new Size(120, 80),
-        WidgetKind.Note => new Size(220, 200),
         WidgetKind.Clock => new Size(200, 80),
         _ => new Size(180, MinExpandedHeight),
     };
@@ -230,7 +228,7 @@ internal partial class WidgetWindow : Window
         else
         {
             target = PlacementMath.ToPixels(node.Placement, node.Width, node.Height, monitor,
-                collapsedHeight: ViewModel.Collapsed ? CollapsedHeight : null);
+                shownHeightDip: ViewModel.Collapsed ? CollapsedHeight : null);
         }
         // The first call moves without resizing, so the resize in the second call applies at the
         // target position and its monitor's DPI rather than at the old one. Dropping the first
