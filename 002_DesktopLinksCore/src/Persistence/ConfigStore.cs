@@ -32,13 +32,14 @@ public sealed class ConfigStore(string dataDirectory)
 
         var aside = Path.Combine(dataDirectory, $"config.damaged-{DateTime.Now:yyyyMMdd-HHmmss}.json");
         File.Move(_path, aside, overwrite: true);
+        var damaged = $"Die Konfiguration war beschädigt und wurde als «{Path.GetFileName(aside)}» beiseitegelegt. ";
         if (File.Exists(_backup) && Read(_backup) is { } backup)
         {
-            Notice = $"Die Konfiguration war beschädigt und wurde als «{Path.GetFileName(aside)}» beiseitegelegt. Die letzte Sicherung wurde geladen.";
+            Notice = damaged + "Die letzte Sicherung wurde geladen.";
             return backup;
         }
 
-        Notice = $"Die Konfiguration war beschädigt und wurde als «{Path.GetFileName(aside)}» beiseitegelegt. Es gab keine lesbare Sicherung; DesktopLinks beginnt neu.";
+        Notice = damaged + "Es gab keine lesbare Sicherung; DesktopLinks beginnt neu.";
         return new AppConfig();
     }
 
