@@ -78,6 +78,7 @@ public sealed class ConfigStoreTests : IDisposable
     [Theory]
     [InlineData("{ \"Widgets\": [ { \"Title\": ")]
     [InlineData("{ \"Widgets\": null }")]
+    [InlineData("{ \"Version\": \"1\", \"Widgets\": [] }")]
     public void DamagedFileIsSetAsideAndTheBackupLoaded(string damaged)
     {
         var store = new ConfigStore(_folder);
@@ -91,7 +92,7 @@ public sealed class ConfigStoreTests : IDisposable
         Assert.Contains("Sicherung wurde geladen", store.Notice);
         var aside = Assert.Single(Directory.GetFiles(_folder, "config.damaged-*.json"));
         Assert.Equal(damaged, File.ReadAllText(aside));
-        Assert.False(File.Exists(ConfigPath));
+        Assert.Equal(File.ReadAllText(Path.Combine(_folder, "config.bak.json")), File.ReadAllText(ConfigPath));
     }
 
     [Fact]

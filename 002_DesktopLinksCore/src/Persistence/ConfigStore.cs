@@ -35,6 +35,7 @@ public sealed class ConfigStore(string dataDirectory)
         var damaged = $"Die Konfiguration war beschädigt und wurde als «{Path.GetFileName(aside)}» beiseitegelegt. ";
         if (File.Exists(_backup) && Read(_backup) is { } backup)
         {
+            File.Copy(_backup, _path);
             Notice = damaged + "Die letzte Sicherung wurde geladen.";
             return backup;
         }
@@ -71,6 +72,7 @@ public sealed class ConfigStore(string dataDirectory)
             {
                 if (document.RootElement.ValueKind == JsonValueKind.Object
                     && document.RootElement.TryGetProperty(nameof(AppConfig.Version), out var version)
+                    && version.ValueKind == JsonValueKind.Number
                     && version.TryGetInt32(out var number) && number > AppConfig.CurrentVersion)
                 {
                     throw new NotSupportedException(
