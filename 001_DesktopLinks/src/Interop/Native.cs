@@ -39,6 +39,7 @@ internal static class Native
     public const int SPI_SETWORKAREA = 0x002F;
     public const uint EVENT_SYSTEM_FOREGROUND = 0x0003;
     public const int MONITORINFOF_PRIMARY = 0x0001;
+    public const int VK_SHIFT = 0x10;
     public const int VK_CONTROL = 0x11;
     public const int SW_SHOWNOACTIVATE = 4;
 
@@ -168,8 +169,8 @@ internal static class Native
     [DllImport("dwmapi.dll")]
     private static extern int DwmSetWindowAttribute(nint hWnd, int attribute, ref int value, int size);
 
-    /// <summary>Ctrl is held: the modifier that adds a widget to the selection.</summary>
-    public static bool SelectModifierDown => GetKeyState(VK_CONTROL) < 0;
+    /// <summary>Shift is held: the modifier that adds a widget to the selection. Ctrl snaps a move to the grid.</summary>
+    public static bool SelectModifierDown => GetKeyState(VK_SHIFT) < 0;
 
     /// <summary>The top-level windows, from the top of the Z-order down.</summary>
     public static List<nint> ZOrder()

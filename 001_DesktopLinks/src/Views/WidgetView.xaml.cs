@@ -97,10 +97,12 @@ public partial class WidgetView : UserControl
 
     private void Body_DragOver(object sender, DragEventArgs e)
     {
-        // A folder shows its content; nothing can be dropped into the list.
+        // A folder shows its content; nothing can be dropped into the list. Files and text are
+        // linked where the source allows it, else copied: a text selection allows no link.
         e.Effects = Widget is not { IsFolder: false } ? DragDropEffects.None
             : e.Data.GetDataPresent(typeof(DraggedItem)) ? DragDropEffects.Move
-            : e.Data.GetDataPresent(DataFormats.FileDrop) || e.Data.GetDataPresent(DataFormats.UnicodeText) ? DragDropEffects.Link
+            : e.Data.GetDataPresent(DataFormats.FileDrop) || e.Data.GetDataPresent(DataFormats.UnicodeText)
+                ? (e.AllowedEffects.HasFlag(DragDropEffects.Link) ? DragDropEffects.Link : DragDropEffects.Copy)
             : DragDropEffects.None;
         e.Handled = true;
     }

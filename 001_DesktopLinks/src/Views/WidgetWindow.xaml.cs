@@ -89,10 +89,10 @@ internal partial class WidgetWindow : Window
 
     /// <summary>Backdrop for the tinted panel: acrylic blur behind the window with the
     /// widget's tint. Corners are rounded except in fullscreen. Where this Windows version
-    /// offers no blur, the widget shows only its colour.</summary>
+    /// offers no blur, the widget shows only its colour, and nothing is tried again.</summary>
     private void ApplyBackdrop()
     {
-        if (!_blur || Handle == nint.Zero) return;
+        if (!_blur || ViewModel.BlurUnavailable || Handle == nint.Zero) return;
         Native.SetWindowCorners(Handle, round: !ViewModel.Fullscreen);
         var tint = ViewModel.Tint;
         if (!Native.SetAcrylic(Handle, tint.A, tint.R, tint.G, tint.B))
