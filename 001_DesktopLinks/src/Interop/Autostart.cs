@@ -19,7 +19,12 @@ internal static class Autostart
         var i = Array.IndexOf(args, "--data");
         // A trailing "--data" with no value is ignored, and only its first occurrence counts.
         if (i >= 0 && i + 1 < args.Length)
-            cmd += $" --data \"{Path.GetFullPath(args[i + 1])}\"";
+        {
+            // Backslashes before the closing quote are doubled, so a folder such as "C:\" is read
+            // back as C:\ and does not escape the quote.
+            var dir = Path.GetFullPath(args[i + 1]);
+            cmd += $" --data \"{dir}{new string('\\', dir.Length - dir.TrimEnd('\\').Length)}\"";
+        }
         return cmd;
     }
 

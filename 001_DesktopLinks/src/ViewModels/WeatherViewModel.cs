@@ -33,9 +33,10 @@ public partial class WeatherViewModel : ObservableObject, IDisposable
     public ObservableCollection<WeatherDayViewModel> ShownDays { get; } = [];
 
     /// <summary>
-    /// Rounds half away from zero, so 2.5 gives "3°" and -2.5 gives "-3°".
+    /// Rounds half away from zero, so 2.5 gives "3°" and -2.5 gives "-3°". Adding 0.0 turns the
+    /// negative zero of -0.3 into "0°".
     /// </summary>
-    internal static string Degrees(double value) => Math.Round(value, MidpointRounding.AwayFromZero).ToString("0", CultureInfo.CurrentCulture) + "°";
+    internal static string Degrees(double value) => (Math.Round(value, MidpointRounding.AwayFromZero) + 0.0).ToString("0", CultureInfo.CurrentCulture) + "°";
 
     internal WeatherViewModel(WidgetViewModel widget, WeatherSettings settings, AppServices services)
     {

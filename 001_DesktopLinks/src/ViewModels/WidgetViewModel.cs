@@ -439,6 +439,7 @@ public partial class WidgetViewModel : ObservableObject, IRenamable
     public void Shutdown()
     {
         StopWatching();
+        _folderVersion++; // ein noch laufendes Lesen darf keinen Watcher mehr starten
         (Content as IDisposable)?.Dispose();
     }
 
