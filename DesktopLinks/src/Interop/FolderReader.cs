@@ -14,11 +14,11 @@ internal sealed record FolderContent(
     bool Truncated);
 
 /// <summary>
-/// Learns What Is Inside A Folder.
+/// Learns what is inside a folder.
 /// </summary>
 internal static class FolderReader
 {
-    /// <summary>The Most Entries A List Holds; The Rest Is Cut Off.</summary>
+    /// <summary>The most entries a list holds; the rest is cut off.</summary>
     public const int MaxEntries = 500;
 
     [DllImport("shlwapi.dll", CharSet = CharSet.Unicode)]
@@ -41,7 +41,7 @@ internal static class FolderReader
                 entries.Add(new FolderEntry(info.FullName,
                     (info.Attributes & FileAttributes.Directory) != 0));
             }
-            // Folders Before Files, Names With Digits In Their Sequence.
+            // Folders before files, names with digits in their sequence.
             entries.Sort((a, b) => a.IsDirectory != b.IsDirectory
                 ? (a.IsDirectory ? -1 : 1)
                 : StrCmpLogicalW(Path.GetFileName(a.Path), Path.GetFileName(b.Path)));

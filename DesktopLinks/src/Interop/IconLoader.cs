@@ -8,8 +8,8 @@ using System.Windows.Media;
 namespace DesktopLinks.Interop;
 
 /// <summary>
-/// Loads Icons In The Background One At A Time, So Opening A Folder Doesn't
-/// Feel Stuck Waiting For The Decoding.
+/// Loads icons in the background one at a time, so opening a folder doesn't
+/// feel stuck waiting for the decoding.
 /// </summary>
 internal sealed class IconLoader
 {

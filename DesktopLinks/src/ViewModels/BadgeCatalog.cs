@@ -8,12 +8,11 @@ using DesktopLinks.Core.Model;
 
 namespace DesktopLinks.ViewModels;
 
-// Der Badge-Katalog: die sechsundzwanzig festen Abzeichen des Stamms (spec/model.md,
-// Markierung).
+// Der Badge-Katalog: die sechsundzwanzig festen Abzeichen des Modells.
 // Jeder Eintrag ist Schlüssel, Name, Symbol oder Schriftzeichen und Vordergrundfarbe;
-// der Stamm trägt nur den Schlüssel (Badge), das Aussehen wird hier nachgeschlagen.
+// das Modell trägt nur den Schlüssel (Badge), das Aussehen wird hier nachgeschlagen.
 
-/// <summary>Ein Eintrag im Katalog: woran erkannt, wie gezeigt, wie gemeint (spec/model.md, Markierung).</summary>
+/// <summary>Ein Eintrag im Katalog: woran erkannt, wie gezeigt, wie gemeint.</summary>
 public sealed record BadgeOption(string? Key, string Name, string Glyph, string Color, bool IsText = false)
 {
     /// <summary>
@@ -52,13 +51,13 @@ public sealed record BadgeOption(string? Key, string Name, string Glyph, string 
     public override string ToString() => Name;
 }
 
-/// <summary>Der feste Katalog und Nachschlagen je Schlüssel; der Stamm kennt nur seine Schlüssel (spec/model.md).</summary>
+/// <summary>Der feste Katalog und Nachschlagen je Schlüssel; das Modell kennt nur seine Schlüssel.</summary>
 public static class BadgeCatalog
 {
-    /// <summary>Keine Markierung: nichts wird gezeigt (spec/model.md, Markierung).</summary>
+    /// <summary>Keine Markierung: nichts wird gezeigt.</summary>
     public static BadgeOption None { get; } = new(null, "Keine Markierung", "", "");
 
-    /// <summary>Die sechsundzwanzig festen Abzeichen, in ihrer festen Reihenfolge (spec/model.md).</summary>
+    /// <summary>Die sechsundzwanzig festen Abzeichen, in ihrer festen Reihenfolge.</summary>
     public static IReadOnlyList<BadgeOption> All { get; } =
     [
         new("info", "Information", "i", "#2563EB", true),
@@ -89,7 +88,7 @@ public static class BadgeCatalog
         new("start", "Start", "\uE768", "#15803D"),
     ];
 
-    /// <summary>Auswahlliste der Zeichenaktion: zuerst Keine, dann der Katalog in seiner Reihenfolge (spec/actions.md).</summary>
+    /// <summary>Auswahlliste der Zeichenaktion: zuerst Keine, dann der Katalog in seiner Reihenfolge.</summary>
     public static IReadOnlyList<BadgeOption> Menu { get; } = [None, .. All];
 
     /// <summary>Auswahlliste der Symbolzeichenaktion: zuerst Kein Symbol, dann der Katalog in seiner Reihenfolge.</summary>

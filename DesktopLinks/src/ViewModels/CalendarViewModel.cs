@@ -15,10 +15,10 @@ namespace DesktopLinks.ViewModels;
 public sealed record CalendarDayCell(
     string Text, bool IsToday, bool IsOtherMonth, bool IsWeekend, string Label);
 
-/// <summary>Eine Zeile im Raster: die Wochennummer und die sieben Tage (spec/info.md).</summary>
+/// <summary>Eine Zeile im Raster: die Wochennummer und die sieben Tage.</summary>
 public sealed record CalendarWeekRow(string Number, IReadOnlyList<CalendarDayCell> Days);
 
-/// <summary>Die Kalenderdaten des Widgets: ein Monat, browsbar, "Heute" merkt sich (spec/info.md).</summary>
+/// <summary>Die Kalenderdaten des Widgets: ein Monat, browsbar, "Heute" merkt sich.</summary>
 public partial class CalendarViewModel : ObservableObject, IDisposable
 {
     private readonly IDisposable _subscription;
@@ -52,13 +52,13 @@ public partial class CalendarViewModel : ObservableObject, IDisposable
         DayNames = CalendarMath.WeekDays(culture.DateTimeFormat.FirstDayOfWeek)
             .Select(day => ViewModels.DayNames.Short(day, culture)).ToList();
 
-        // Die Uhr aus AppServices; beim Tageswechsel wird der Kalender neu aufgebaut (spec/info.md, Datum).
+        // Die Uhr aus AppServices; beim Tageswechsel wird der Kalender neu aufgebaut.
         _subscription = services.Clock.Subscribe(OnTick, () => false);
         // Builds once at construction so Title and Weeks are filled before the first clock tick.
         Build();
     }
 
-    /// <summary>Das Vaterobjekt: Farben und Schriftart aus seinem Format (spec/info.md).</summary>
+    /// <summary>Das Vaterobjekt: Farben und Schriftart aus seinem Format.</summary>
     public WidgetViewModel Widget { get; }
 
     public CalendarSettings Settings { get; }
