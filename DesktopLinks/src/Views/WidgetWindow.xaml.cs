@@ -56,11 +56,11 @@ internal partial class WidgetWindow : Window
             if (ViewModel.Fullscreen) return; // fullscreen fits the window; it cannot be moved
             RestoreIfZoomed();
             // A drag without the select modifier on an unselected widget ends the selection.
-            var discard = Native.SelectModifierDown;
+            var modifierDown = Native.SelectModifierDown;
             DragMove();             // blocks until the mouse goes up
             // DragMove leaves the select modifier and the selection state as they were, so this
             // test uses the state from before the drag.
-            if (!discard && !ViewModel.IsSelected) _manager.ClearSelection();
+            if (!modifierDown && !ViewModel.IsSelected) _manager.ClearSelection();
         };
         View.SelectionToggleRequested += (_, _) => _manager.ToggleSelection(ViewModel);
     }
@@ -252,8 +252,8 @@ internal partial class WidgetWindow : Window
     private void MoveFollowers()
     {
         if (_followers is null) return;
-        PixelRect delta = CurrentRect();
-        int dx = delta.Left - _moveStart.Left, dy = delta.Top - _moveStart.Top;
+        PixelRect current = CurrentRect();
+        int dx = current.Left - _moveStart.Left, dy = current.Top - _moveStart.Top;
         // Each follower is offset from the rectangle it had when the drag began, not from where it
         // was last frame, so rounding errors do not add up during the drag.
         foreach ((var widget, PixelRect start) in _followers)
