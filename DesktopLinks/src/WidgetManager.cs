@@ -228,10 +228,8 @@ internal sealed class WidgetManager
 
     public IReadOnlyList<WidgetWindow> SelectedExcept(WidgetWindow dragged)
     {
-        var result = new List<WidgetWindow>();
-        result.AddRange(Shown().Where(w =>
-            !ReferenceEquals(w, dragged) && w.ViewModel.IsSelected && !w.ViewModel.Fullscreen));
-        return result;
+        return Shown().Where(w =>
+            !ReferenceEquals(w, dragged) && w.ViewModel.IsSelected && !w.ViewModel.Fullscreen).ToList();
     }
 
     private void EditAppearance(WidgetViewModel widget)

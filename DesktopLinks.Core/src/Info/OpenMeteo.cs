@@ -34,7 +34,7 @@ public static class OpenMeteo
     }
 
     /// <summary>The forecast request for one coordinate; days is how many daily rows to ask for.</summary>
-    public static string ForecastUrl(double latitude, double longitude, TemperatureUnit unit, int days = 10)
+    public static string ForecastUrl(double latitude, double longitude, TemperatureUnit unit, int days = ForecastLayout.MaxDays)
     {
         // Invariant culture keeps the decimal point. Under a German culture 52.52 would become
         // "52,52" and break the query.

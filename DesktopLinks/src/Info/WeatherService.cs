@@ -116,7 +116,7 @@ internal sealed class WeatherService(string dataDirectory)
             return Task.FromResult<WeatherReport?>(report);
 
         // Nicht `async`: der Task wird sofort eingetragen, damit weitere Anfragen für denselben Ort ihn teilen.
-        var task = FetchAsync(key, OpenMeteo.ForecastUrl(settings.Latitude, settings.Longitude, settings.Unit, 10));
+        var task = FetchAsync(key, OpenMeteo.ForecastUrl(settings.Latitude, settings.Longitude, settings.Unit, ForecastLayout.MaxDays));
         // Recorded before any await can finish, since FetchAsync runs synchronously up to its
         // first await.
         _running[key] = task;

@@ -67,8 +67,9 @@ internal static class PopupLayer
         if (sender is ContextMenu)
             OpenMenus[sender] = source.Handle;
 
-        // SWP_NOSIZE | SWP_NOMOVE | SWP_NOACTIVATE: Menüs und Hinweise dürfen den Fokus nie bekommen.
-        Native.SetWindowPos(source.Handle, Native.HWND_TOPMOST, 0, 0, 0, 0, 0x0013);
+        // Menüs und Hinweise dürfen den Fokus nie bekommen.
+        Native.SetWindowPos(source.Handle, Native.HWND_TOPMOST, 0, 0, 0, 0,
+            Native.SWP_NOSIZE | Native.SWP_NOMOVE | Native.SWP_NOACTIVATE);
     }
 
     private static void OnMenuClosed(object sender, System.Windows.RoutedEventArgs e)

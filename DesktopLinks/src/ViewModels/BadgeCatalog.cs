@@ -26,11 +26,9 @@ public sealed record BadgeOption(string? Key, string Name, string Glyph, string 
     /// Computed once per record from Color; entries without a key (None, "Kein Symbol") or with an
     /// unparsable color get a transparent brush instead of failing.
     /// </summary>
-    private readonly Brush brush = Key is not null && Argb.TryParse(Color, out var argb)
+    public Brush Brush { get; } = Key is not null && Argb.TryParse(Color, out var argb)
         ? new SolidColorBrush(System.Windows.Media.Color.FromRgb(argb.R, argb.G, argb.B))
         : Brushes.Transparent;
-
-    public Brush Brush => brush;
 
     /// <summary>
     /// Text badges show a real letter in a normal UI font; the others use code points that only the
@@ -96,5 +94,5 @@ public static class BadgeCatalog
 
     /// <summary>Der Eintrag zum Schlüssel, oder <see langword="null"/> für eine unbekannte Benennung.</summary>
     public static BadgeOption? Find(string? key) =>
-        key is null ? null : System.Linq.Enumerable.FirstOrDefault(All, b => b.Key == key);
+        key is null ? null : All.FirstOrDefault(b => b.Key == key);
 }

@@ -191,7 +191,7 @@ public partial class InfoSettingsViewModel : ObservableObject
         set => Celsius = !value;
     }
 
-    public string ProviderName => "Open-Meteo";
+    public string ProviderName => OpenMeteo.Name;
 
     // ----- City search ---------------------------------------------------------------
 
@@ -269,12 +269,12 @@ public partial class InfoSettingsViewModel : ObservableObject
     {
         try
         {
-            Process.Start(new ProcessStartInfo("https://open-meteo.com/") { UseShellExecute = true });
+            Process.Start(new ProcessStartInfo(OpenMeteo.Website) { UseShellExecute = true });
         }
         catch (Exception ex)
         {
             // Failing to open the page is only logged, never thrown to the caller.
-            Log.Write("Öffnen von https://open-meteo.com/ fehlgeschlagen: " + ex.Message);
+            Log.Write("Öffnen von " + OpenMeteo.Website + " fehlgeschlagen: " + ex.Message);
         }
     }
 

@@ -323,7 +323,7 @@ public partial class WidgetViewModel : ObservableObject, IRenamable
         var content = await Task.Run(() => FolderReader.Read(folder)); // kann bei Netzlaufwerken dauern
         if (version != _folderVersion) return; // ein neuerer Lauf hat übernommen
         FolderUnreachable = !content.Reachable;
-        if (content.Truncated) Log.Write($"{folder} hat mehr als {500} Einträge; angezeigt werden die ersten {500}.");
+        if (content.Truncated) Log.Write($"{folder} hat mehr als {FolderReader.MaxEntries} Einträge; angezeigt werden die ersten {FolderReader.MaxEntries}.");
         // Existing view models are reused by target path, ignoring case, so a reload keeps their
         // state and only creates items for new entries.
         var known = Items.ToDictionary(item => item.Target, StringComparer.OrdinalIgnoreCase);

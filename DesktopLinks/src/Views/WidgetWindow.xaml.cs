@@ -336,7 +336,7 @@ internal partial class WidgetWindow : Window
                 break;
             case Native.WM_SYSCOMMAND:
                 // Widgets cannot be minimized or maximized through system commands.
-                if (((long)wParam & 0xFFF0) is ((long)Native.SC_MINIMIZE or (long)Native.SC_MAXIMIZE)) handled = true;
+                if (((long)wParam & 0xFFF0) is (Native.SC_MINIMIZE or Native.SC_MAXIMIZE)) handled = true;
                 break;
             case Native.WM_ENTERSIZEMOVE:
                 _userMoving = true;
